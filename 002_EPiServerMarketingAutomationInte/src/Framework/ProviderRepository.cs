@@ -1,6 +1,7 @@
 using EPiServer.Data.Dynamic;
 using EPiServer.MarketingAutomationIntegration.Core;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.DataClasses;
+using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Interfaces;
 using EPiServer.ServiceLocation;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
