@@ -65,8 +65,9 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
         /// <summary>
         /// Filled as resource, version and action path; for example "prospect", "3" and "do/read/"
         /// form the read path, and GetProspect then appends the email or id segment.
+        /// The address comes from the appSetting MarketingAutomation.ApiUrlBase when the program sets it.
         /// </summary>
-        private string apiUrlBase = "https://pi.pardot.com/api/{0}/version/{1}/{2}";
+        private string apiUrlBase = System.Configuration.ConfigurationManager.AppSettings["MarketingAutomation.ApiUrlBase"] ?? "https://pi.pardot.com/api/{0}/version/{1}/{2}";
         /// <summary>
         /// Holds the URL of the request being built; Login and every query overwrite it, which is
         /// why SaveProspect copies it before calling Login.
