@@ -107,15 +107,6 @@ namespace WebHostStandIn
         public override void SendKnownResponseHeader(int index, string value) => SendUnknownResponseHeader(GetKnownResponseHeaderName(index), value);
         public override void SendUnknownResponseHeader(string name, string value) => Answer.Headers.Add(new[] { name, value });
         public override void SendResponseFromMemory(byte[] data, int length) => Output.Write(data, 0, length);
-        public override void SendResponseFromFile(string filename, long offset, long length)
-        {
-            using (var file = File.OpenRead(filename))
-            {
-                file.Seek(offset, SeekOrigin.Begin);
-                var data = new byte[length];
-                SendResponseFromMemory(data, file.Read(data, 0, data.Length));
-            }
-        }
         public override void EndOfRequest() => Done.Set();
     }
 }
