@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The API stand-in on the port of App.config, and the host's start as the example site does it.</summary>
+    /// <summary>The API stand-in on the port of App.config, in a test domain set up as the hosted site.</summary>
     public class Api : IDisposable
     {
         public const string Email = "admin@example.com", Password = "secret", UserKey = "userkey1";
@@ -33,6 +33,7 @@ namespace Tests
     [CollectionDefinition("api")]
     public class ApiCollection : ICollectionFixture<Api> { }
 
+    /// <summary>The host's start as the example site does it, with a request for the cookie jobs.</summary>
     [Collection("api")]
     public abstract class HostTest
     {
