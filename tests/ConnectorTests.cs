@@ -28,10 +28,15 @@ namespace Tests
         [Fact]
         public void Prospect_definition_holds_the_custom_fields_sorted_in()
         {
-            var names = LoggedIn().GetProspectDefinition().Select(f => f.Key).ToList();
+            var service = LoggedIn();
+            var names = service.GetProspectDefinition().Select(f => f.Key).ToList();
             Assert.Contains("favourite_colour", names);
             Assert.Contains("email", names);
             Assert.Equal(names.OrderBy(n => n), names);
+            // With the server gone the request gets no response, and only the standard fields are left.
+            _api.Server.Dispose();
+            try { Assert.DoesNotContain(service.GetProspectDefinition(), f => f.Key == "favourite_colour"); }
+            finally { _api.Start(); }
         }
 
         [Fact]

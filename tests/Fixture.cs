@@ -16,7 +16,7 @@ namespace Tests
     public class Api : IDisposable
     {
         public const string Email = "admin@example.com", Password = "secret", UserKey = "userkey1";
-        public readonly ApiStandIn.ApiStandIn Server = new ApiStandIn.ApiStandIn(18432, Email, Password, UserKey, new[] { "favourite_colour" }, TimeSpan.FromHours(1));
+        public ApiStandIn.ApiStandIn Server;
 
         public Api()
         {
@@ -25,6 +25,13 @@ namespace Tests
             AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
             AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            Start();
+        }
+
+        /// <summary>Starts a new stand-in, with no prospects, on the port.</summary>
+        public void Start()
+        {
+            Server = new ApiStandIn.ApiStandIn(18432, Email, Password, UserKey, new[] { "favourite_colour" }, TimeSpan.FromHours(1));
             Server.Start();
         }
         public void Dispose() { Server.Dispose(); }

@@ -307,7 +307,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             switch (key)
             {
                 case "email":
-                    value = "email/" + value;
+                    value = "email/" + HttpUtility.UrlEncode(value);
                     break;
                 case "id":
                     value = "id/" + value;
@@ -626,7 +626,8 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
 
         /// <summary>
         /// Sends the request and returns the response body for status 200 or 201, the error body
-        /// when the server answers with an error, and an empty string for other success codes.
+        /// when the server answers with an error, and an empty string for other success codes or
+        /// when no response arrives.
         /// Callers parse whatever comes back and branch on its stat attribute.
         /// </summary>
         private string GetResponseObject(string apiurl, string method, string messagebody = "")
@@ -657,33 +658,41 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
 
             try
             {
-                var response = (HttpWebResponse)request.GetResponse();
-                // Only 200 and 201 are read; a 204, for example, leaves xmlstr empty, and the
-                // callers then treat the call as returning nothing.
-                switch (response.StatusCode)
+                using (var response = (HttpWebResponse)request.GetResponse())
                 {
-                    case System.Net.HttpStatusCode.OK:
-                    case System.Net.HttpStatusCode.Created:
-                        try
-                        {
-                            var sr = new System.IO.StreamReader(response.GetResponseStream());
-                            xmlstr = sr.ReadToEnd();
-                            sr.Close();
-                        }
-                        catch (WebException wex)
-                        {
-                            this.Log.ErrorFormat(string.Format("Error Reading response content: {0}", wex.Message));
-                            return xmlstr;
-                        }
-                        break;
+                    // Only 200 and 201 are read; a 204, for example, leaves xmlstr empty, and the
+                    // callers then treat the call as returning nothing.
+                    switch (response.StatusCode)
+                    {
+                        case System.Net.HttpStatusCode.OK:
+                        case System.Net.HttpStatusCode.Created:
+                            try
+                            {
+                                var sr = new System.IO.StreamReader(response.GetResponseStream());
+                                xmlstr = sr.ReadToEnd();
+                                sr.Close();
+                            }
+                            catch (WebException wex)
+                            {
+                                this.Log.ErrorFormat(string.Format("Error Reading response content: {0}", wex.Message));
+                                return xmlstr;
+                            }
+                            break;
+                    }
                 }
             }
             catch (WebException exception)
             {
                 // The error body is returned as the result, so a server error reaches the caller
-                // as XML to parse rather than as an exception.
+                // as XML to parse rather than as an exception. A timeout or an unreachable host
+                // brings no response, so its message is logged and the result stays empty.
                 using (var errorResponse = exception.Response)
                 {
+                    if (errorResponse == null)
+                    {
+                        this.Log.ErrorFormat("Error getting response: {0}", exception.Message);
+                        return xmlstr;
+                    }
                     var httpResponse = (HttpWebResponse)errorResponse;
                     this.Log.ErrorFormat("Error code: {0}", httpResponse.StatusCode);
                     using (System.IO.Stream stream = errorResponse.GetResponseStream())
