@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 using System.Xml;
 using EPiServer.Data.Dynamic;
 using EPiServer.MarketingAutomationIntegration.Helpers;
@@ -108,6 +109,9 @@ namespace Tests
             Provider.UpsertTrackingCookie(id);
             Assert.Equal(Prospect("object@example.com")["id"], id);
             Assert.Equal(id, ResponseCookie);
+            Request(id);
+            Provider.UpsertTrackingCookie(id);
+            Assert.True(HttpContext.Current.Response.Cookies["_pardotmai_trk"].Expires > DateTime.Now.AddMonths(11));
         }
 
         [Fact]

@@ -30,8 +30,9 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Framework
                 var cookie = HttpContext.Current.Request.Cookies[cookieName];
                 if (cookie != null)
                 {
-                    //Update cookie value  
+                    //Update cookie value; a request cookie carries no expiry, so the year is set again
                     cookie.Value = value.ToString();
+                    cookie.Expires = DateTime.Now.AddYears(1);
                     HttpContext.Current.Response.Cookies.Set(cookie);
                 }
                 else
