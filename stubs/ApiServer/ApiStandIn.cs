@@ -88,7 +88,8 @@ namespace ApiStandIn
                 XElement reply;
                 lock (_lock)
                 {
-                    reply = Answer(context.Request.HttpMethod, context.Request.Url, body);
+                    // RawUrl, because Mono decodes Url, so an escaped "#" there would cut the path.
+                    reply = Answer(context.Request.HttpMethod, new Uri(context.Request.Url, context.Request.RawUrl), body);
                 }
                 var bytes = Encoding.UTF8.GetBytes(new XDocument(reply).ToString());
                 context.Response.ContentType = "text/xml; charset=utf-8";
