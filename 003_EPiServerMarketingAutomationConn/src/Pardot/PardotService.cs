@@ -125,6 +125,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 else
                 {
                     Log.ErrorFormat("Could not connect to Pardot: " + e.Message);
+                    throw new ApplicationException("Could not connect to Pardot: " + e.Message);
                 }
             }
         }
@@ -171,7 +172,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             switch (type)
             {
                 case "email":
-                    id = "email/" + id;
+                    id = "email/" + HttpUtility.UrlEncode(id);
                     break;
                 case "id":
                     id = "id/" + id;
@@ -333,8 +334,9 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
 
         /// <summary>
         /// Sends one request and returns the body as a string when the status is 200 OK; any other
-        /// success status, or a failure while reading, yields an empty string. Only POST and PUT
-        /// write messagebody, as UTF-8, to the request stream, while GET and DELETE send no body.
+        /// success status yields an empty string, and a failure while reading is logged and thrown
+        /// on. Only POST and PUT write messagebody, as UTF-8, to the request stream, while GET and
+        /// DELETE send no body.
         /// Error statuses make GetResponse throw WebException, which is outside the try block and
         /// so reaches the caller.
         /// </summary>
@@ -383,14 +385,18 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                     {
                         this.Log.ErrorFormat(string.Format("Error Reading response content: {0}",
                             ex.Message));
-                        return responseString;
+                        throw;
                     }
                 }
             }
             catch (Exception ex)
             {
                 this.Log.ErrorFormat(ex.Message);
-                
+                throw;
+            }
+            finally
+            {
+                response.Close();
             }
             return responseString;
         }
