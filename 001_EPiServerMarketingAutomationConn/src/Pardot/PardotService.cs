@@ -124,8 +124,8 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 {
                     // APIKey is assigned before it is checked, so a blank key is still stored when
                     // the error below is raised.
-                    var apiKey1 = xdoc.Descendants("api_key").FirstOrDefault().Value;
-                    APIKey = apiKey1;
+                    var apiKey = xdoc.Descendants("api_key").FirstOrDefault().Value;
+                    APIKey = apiKey;
                     // The version element is optional; when it is missing or blank the API version
                     // falls back to "3".
                     string version = xdoc.Descendants("version").FirstOrDefault() != null ? xdoc.Descendants("version").FirstOrDefault().Value : string.Empty;
@@ -139,7 +139,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                     }
                     // Raising here happens after APIKey and APIVersion are already set on the
                     // instance.
-                    if (string.IsNullOrWhiteSpace(apiKey1))
+                    if (string.IsNullOrWhiteSpace(apiKey))
                     {
                         LogErrors("Could not connect to Pardot. The credentials entered are incorrect.");
                     }
@@ -152,7 +152,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                     if (!string.IsNullOrEmpty(errorCode))
                     {
                         LogErrors("Could not connect to Pardot. The credentials entered are incorrect. " +
-                            "Status message returned by Pardot: " + status + "" +
+                            "Status message returned by Pardot: " + status +
                             "Error Code is: " + errorCode);
                     }
                 }
@@ -240,15 +240,15 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     XDocument xdoc = XDocument.Parse(result);
-                    string status1 = GetStatus(xdoc);
+                    string status = GetStatus(xdoc);
                     string errorMessage = "Pardot: Error while retrieving the custom fields";
-                    if (!string.IsNullOrWhiteSpace(status1))
+                    if (!string.IsNullOrWhiteSpace(status))
                     {
-                        if (status1 == "ok")
+                        if (status == "ok")
                         {
                             lstCustomFields = ProcessSuccessfulResultForGetCustomFields(xdoc);
                         }
-                        else if (status1 == "fail")
+                        else if (status == "fail")
                         {
                             string errorCode = GetErrorCode(xdoc);
                             if (!string.IsNullOrEmpty(errorCode))
@@ -301,7 +301,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             foreach (KeyValuePair<string, object> kvp in lookupCriteria)
             {
                 value = kvp.Value.ToString();
-                key = kvp.Key.ToString();
+                key = kvp.Key;
                 break;
             }
             switch (key)
@@ -324,16 +324,16 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     XDocument xdoc = XDocument.Parse(result);
-                    string status1 = GetStatus(xdoc);
+                    string status = GetStatus(xdoc);
                     string errorMessage = "Pardot: Error while retrieving the prospect";
-                    if (!string.IsNullOrWhiteSpace(status1))
+                    if (!string.IsNullOrWhiteSpace(status))
                     {
-                        if (status1 == "ok")
+                        if (status == "ok")
                         {
                             // Only the first prospect element in the reply is read.
                             lstFields = ProcessSuccessfulResultForGetProspect(xdoc);
                         }
-                        else if (status1 == "fail")
+                        else if (status == "fail")
                         {
                             string errorCode = GetErrorCode(xdoc);
                             if (!string.IsNullOrEmpty(errorCode))
@@ -388,15 +388,15 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     XDocument xdoc = XDocument.Parse(result);
-                    string status1 = GetStatus(xdoc);
+                    string status = GetStatus(xdoc);
                     string errorMessage = "Pardot: Error while retrieving the list of prospects";
-                    if (!string.IsNullOrWhiteSpace(status1))
+                    if (!string.IsNullOrWhiteSpace(status))
                     {
-                        if (status1 == "ok")
+                        if (status == "ok")
                         {
                             lstProspectData = ProcessSuccessfulResultForGetAllProspects(xdoc);
                         }
-                        else if (status1 == "fail")
+                        else if (status == "fail")
                         {
                             string errorCode = GetErrorCode(xdoc);
                             if (!string.IsNullOrEmpty(errorCode))
@@ -486,12 +486,12 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             // retry can rebuild the credentials and reuse the same field pairs.
             data += "user_key=" + UserKey + "&api_key=" + APIKey;
             //Read from field list from the parameters and form the serialized data separated by &
-            foreach (KeyValuePair<string, string> key in fields)
+            foreach (KeyValuePair<string, string> field in fields)
             {
-                if (!string.IsNullOrWhiteSpace(key.Key) && key.Value != null && key.Key != "email" && key.Key != "id")
+                if (!string.IsNullOrWhiteSpace(field.Key) && field.Value != null && field.Key != "email" && field.Key != "id")
                 {
                     // Only the value is URL-encoded; the key is written as given.
-                    fieldData += "&" + key.Key + "=" + HttpUtility.UrlEncode(key.Value.ToString());
+                    fieldData += "&" + field.Key + "=" + HttpUtility.UrlEncode(field.Value);
                 }
             }
             messagebody = messagebody + data + fieldData;
@@ -502,15 +502,15 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     XDocument xdoc = XDocument.Parse(result);
-                    string status1 = GetStatus(xdoc);
+                    string status = GetStatus(xdoc);
                     string errorMessage = "Pardot: Error saving a prospect";
-                    if (!string.IsNullOrWhiteSpace(status1))
+                    if (!string.IsNullOrWhiteSpace(status))
                     {
-                        if (status1 == "ok")
+                        if (status == "ok")
                         {
                             prospectIdNew = ProcessSuccessfulResultForSaveProspect(xdoc);
                         }
-                        else if (status1 == "fail")
+                        else if (status == "fail")
                         {
                             string errorCode = GetErrorCode(xdoc);
                             // A "fail" with a blank error code raises nothing, and the method
@@ -532,14 +532,14 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                                         if (!string.IsNullOrWhiteSpace(result))
                                         {
                                             xdoc = XDocument.Parse(result);
-                                            status1 = GetStatus(xdoc);
-                                            if (!string.IsNullOrWhiteSpace(status1))
+                                            status = GetStatus(xdoc);
+                                            if (!string.IsNullOrWhiteSpace(status))
                                             {
-                                                if (status1 == "ok")
+                                                if (status == "ok")
                                                 {
                                                     prospectIdNew = ProcessSuccessfulResultForSaveProspect(xdoc);
                                                 }
-                                                else if (status1 == "fail")
+                                                else if (status == "fail")
                                                 {
                                                     errorCode = GetErrorCode(xdoc);
                                                     LogErrors(errorMessage + ". ErrorCode: " + errorCode);
@@ -578,14 +578,14 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                                         if (!string.IsNullOrWhiteSpace(result))
                                         {
                                             xdoc = XDocument.Parse(result);
-                                            status1 = GetStatus(xdoc);
-                                            if (!string.IsNullOrWhiteSpace(status1))
+                                            status = GetStatus(xdoc);
+                                            if (!string.IsNullOrWhiteSpace(status))
                                             {
-                                                if (status1 == "ok")
+                                                if (status == "ok")
                                                 {
                                                     prospectIdNew = ProcessSuccessfulResultForSaveProspect(xdoc);
                                                 }
-                                                else if (status1 == "fail")
+                                                else if (status == "fail")
                                                 {
                                                     errorCode = GetErrorCode(xdoc);
                                                     LogErrors(errorMessage + ". ErrorCode: " + errorCode);
@@ -650,7 +650,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                     using (var stream = request.GetRequestStream())
                     {
                         // Encoded as UTF-8 to match the charset declared in the content type.
-                        var data = UTF8Encoding.UTF8.GetBytes(messagebody);
+                        var data = Encoding.UTF8.GetBytes(messagebody);
                         stream.Write(data, 0, data.Length);
                     }
                     break;
@@ -664,8 +664,8 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                     // callers then treat the call as returning nothing.
                     switch (response.StatusCode)
                     {
-                        case System.Net.HttpStatusCode.OK:
-                        case System.Net.HttpStatusCode.Created:
+                        case HttpStatusCode.OK:
+                        case HttpStatusCode.Created:
                             try
                             {
                                 var sr = new System.IO.StreamReader(response.GetResponseStream());
@@ -796,7 +796,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             XElement xe = response.Descendants("prospect").FirstOrDefault();
             // Each child element becomes a name/value pair in document order; nested elements
             // contribute their concatenated text as the value.
-            return xe.Elements().Select(v => new KeyValuePair<string, string>(v.Name.ToString(), v.Value.ToString())).ToList();
+            return xe.Elements().Select(v => new KeyValuePair<string, string>(v.Name.ToString(), v.Value)).ToList();
         }
 
         private List<ProspectData> ProcessSuccessfulResultForGetAllProspects(XDocument response)
@@ -806,7 +806,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             foreach (XElement prospect in prospects)
             {
                 List<KeyValuePair<string, string>> fields = prospect.Elements().Select
-                    (v => new KeyValuePair<string, string>(v.Name.ToString(), v.Value.ToString())).ToList();
+                    (v => new KeyValuePair<string, string>(v.Name.ToString(), v.Value)).ToList();
                 // A prospect without an email or id element yields the default pair, whose Value
                 // is null, so Email or Id is null.
                 string email = fields.Where(x => x.Key == "email").FirstOrDefault().Value;
