@@ -6,6 +6,7 @@ using EPiServer.MarketingAutomation.Connectors.Pardot;
 using EPiServer.MarketingAutomationIntegration.Core;
 using EPiServer.MarketingAutomationIntegration.Domain;
 using EPiServer.MarketingAutomationIntegration.Helpers;
+using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Constants;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.DataClasses;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Interfaces;
 using System;
@@ -132,7 +133,7 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Framework
                 new PardotDataList()
                 {
                     Id = 0,
-                    Name = "Prospect",
+                    Name = PardotConstants.DatabaseName,
                     ParentName = "Pardot.Prospect",
                     FeatureSupport = new FeatureSupport()
                     {
@@ -218,8 +219,7 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Framework
             }
             catch (Exception ex)
             {
-                var logMessage = ex.Message;
-                Log.Error(logMessage);
+                Log.Error(ex.Message);
                 throw;
             }
             finally
@@ -234,7 +234,7 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Framework
 
         private void ValidateService(PardotSettings creds = null)
         {
-            if (_pardotService == null || (_pardotService != null & string.IsNullOrEmpty(_pardotService.UserName)))
+            if (_pardotService == null || string.IsNullOrEmpty(_pardotService.UserName))
             {
                 var settings = creds == null ? GetPardotSettings() : creds;
                 if (settings != null && !string.IsNullOrEmpty(settings.UserName))

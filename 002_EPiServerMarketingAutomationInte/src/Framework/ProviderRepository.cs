@@ -1,5 +1,6 @@
 using EPiServer.Data.Dynamic;
 using EPiServer.MarketingAutomationIntegration.Core;
+using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Constants;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.DataClasses;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Interfaces;
 using EPiServer.ServiceLocation;
@@ -15,7 +16,7 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Framework
     {
         public string GetTrackingCookie()
         {
-            return Utilities.GetTrackingCookie("_pardotmai_trk");
+            return Utilities.GetTrackingCookie(PardotConstants.CookieName);
         }
 
         public string GetTrackingCookie(int objectId)

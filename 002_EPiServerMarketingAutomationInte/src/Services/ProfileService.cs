@@ -123,11 +123,9 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Services
         }
 
         private bool IsValidEmail(string email){
-            bool valid = false;
-            valid = Regex.IsMatch(email,
+            return Regex.IsMatch(email,
                     @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z",
                     RegexOptions.IgnoreCase);
-            return valid; 
         }
     }
 }

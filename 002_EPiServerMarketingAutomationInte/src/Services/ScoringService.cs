@@ -55,7 +55,7 @@ namespace EPiServer.MarketingAutomationIntegration.Pardot.Services
             if (!profile.Columns.TryGetValue("score", out value))
             {
                 return Enumerable.Empty<ScoringModelValues>();
-            };
+            }
             var scoreComponents = new List<ScoreComponentValue> {new ScoreComponentValue { Key = TotalScoreKey, Value = value.ToString()}};
             return new List<ScoringModelValues> {new ScoringModelValues { Name = ScoringModelName, Id= ScoringModelId, ScoreComponents = scoreComponents}};
         }

@@ -1,3 +1,4 @@
+using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Constants;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.DataClasses;
 using EPiServer.MarketingAutomationIntegration.Pardot.Contracts.Interfaces;
 using EPiServer.MarketingAutomationIntegration.Pardot.Framework;
@@ -139,8 +140,8 @@ namespace EPiServer.MarketingAutomationIntegration
 
                 foreach (XmlNode field in instance.ChildNodes)
                 {
-                    var var = field.Name.Replace("__", "~").Replace("_", " ").Replace("~", "_");
-                    formFields.Add(var, field.InnerText);
+                    var fieldName = field.Name.Replace("__", "~").Replace("_", " ").Replace("~", "_");
+                    formFields.Add(fieldName, field.InnerText);
                 }
 
 
@@ -148,11 +149,11 @@ namespace EPiServer.MarketingAutomationIntegration
                 var emailKeyvaluepair = formFields.FirstOrDefault(kv => kv.Key.Equals("email", StringComparison.InvariantCultureIgnoreCase));
                 if (!emailKeyvaluepair.Equals(default(KeyValuePair<string, string>)))
                 {
-                    if (string.IsNullOrEmpty(emailKeyvaluepair.Value.ToString()))
+                    if (string.IsNullOrEmpty(emailKeyvaluepair.Value))
                     {
                         formFields.Remove(emailKeyvaluepair.Key);
                     }
-                    else if (!emailKeyvaluepair.Value.ToString().IsValidEmail())
+                    else if (!emailKeyvaluepair.Value.IsValidEmail())
                     {
                         throw new ArgumentException("Could not submit form, email provided is invalid.", "email");
                     }
@@ -177,7 +178,7 @@ namespace EPiServer.MarketingAutomationIntegration
             string prospectId = PardotManager.SaveProspect(profileAttributes, GetProspectIdFromCookie());
             if (!string.IsNullOrWhiteSpace(prospectId))
             {
-                ProviderRepository.UpsertTrackingCookie("_pardotmai_trk", prospectId);
+                ProviderRepository.UpsertTrackingCookie(PardotConstants.CookieName, prospectId);
             }
         }
 
@@ -237,7 +238,7 @@ namespace EPiServer.MarketingAutomationIntegration
 
         public override void UpsertTrackingCookie(string cookieValue, string objectType = "")
         {
-            ProviderRepository.UpsertTrackingCookie("_pardotmai_trk", cookieValue);
+            ProviderRepository.UpsertTrackingCookie(PardotConstants.CookieName, cookieValue);
         }
 
         private long GetProspectIdFromCookie()
