@@ -88,15 +88,15 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 string strResponse = GetResponseObject(apiUrl, "POST",
                     "email=" + HttpUtility.UrlEncode(username) + "&password=" + HttpUtility.UrlEncode(password) + "&user_key=" + HttpUtility.UrlEncode(userapikey));
 
-                XDocument doc = XDocument.Parse(strResponse); ;
+                XDocument doc = XDocument.Parse(strResponse);
  
                 // Takes the stat attribute of the first rsp element; only the exact value "ok"
                 // counts as success.
-                var statattribute = (from rsp in doc.Descendants("rsp") select rsp).FirstOrDefault().Attribute("stat").Value;
+                var statattribute = doc.Descendants("rsp").FirstOrDefault().Attribute("stat").Value;
 
                 if (!string.IsNullOrEmpty(statattribute) && statattribute == "ok")
                 {
-                    string apikey = (from key in doc.Descendants("api_key") select key).FirstOrDefault().Value;
+                    string apikey = doc.Descendants("api_key").FirstOrDefault().Value;
                     // APIKey is assigned before the empty check, so an ok reply with an empty
                     // api_key leaves APIKey empty and the data methods keep refusing to run.
                     this.APIKey = apikey;
@@ -157,44 +157,44 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
 
             apiUrl = "https://pi.pardot.com/api/prospect/version/3/do/read/";
 
-            string id = string.Empty;
-            string type = string.Empty;
+            string value = string.Empty;
+            string key = string.Empty;
             // Only the first entry of lookupCriteria is used; any others are ignored.
             foreach (KeyValuePair<string, object> item in lookupCriteria)
             {
-                id = item.Value.ToString();
-                type = item.Key.ToString();
+                value = item.Value.ToString();
+                key = item.Key;
                 break;
             }
 
             // Builds the read path: {"id": 42} gives "id/42" and {"email": x} gives "email/x". Any
             // other key leaves the bare value, so {"crm": 5} appends just "5".
-            switch (type)
+            switch (key)
             {
                 case "email":
-                    id = "email/" + HttpUtility.UrlEncode(id);
+                    value = "email/" + HttpUtility.UrlEncode(value);
                     break;
                 case "id":
-                    id = "id/" + id;
+                    value = "id/" + value;
                     break;
             }
 
-            apiUrl += id;
+            apiUrl += value;
 
             // Both keys travel in the query string of a GET with no body.
             string strResponse = GetResponseObject(apiUrl + "?user_key=" + UserKey + "&api_key=" + APIKey, "GET", "");
 
-            XDocument doc = XDocument.Parse(strResponse); ;
-            var statattribute = (from rsp in doc.Descendants("rsp") select rsp).FirstOrDefault().Attribute("stat").Value;
+            XDocument doc = XDocument.Parse(strResponse);
+            var statattribute = doc.Descendants("rsp").FirstOrDefault().Attribute("stat").Value;
             if (!string.IsNullOrEmpty(statattribute) && statattribute == "ok")
             {
                 // Only the first prospect element in the reply is read.
-                var xmlEntities = (from prospect in doc.Descendants("prospect") select prospect).FirstOrDefault();
+                var xmlEntities = doc.Descendants("prospect").FirstOrDefault();
 
                 propertyList = (from attributes in xmlEntities.Elements()
                                 select
                                    new KeyValuePair<string, string>(attributes.Name.ToString(),
-                                    attributes.Value.ToString())).ToList();
+                                    attributes.Value)).ToList();
             }
             else
             {
@@ -223,7 +223,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
             string strResponse = GetResponseObject(apiUrl + "?user_key=" + UserKey + "&api_key=" + APIKey, "GET", "");
 
             XDocument doc = XDocument.Parse(strResponse);
-            var statattribute = (from rsp in doc.Descendants("rsp") select rsp).FirstOrDefault().Attribute("stat").Value;
+            var statattribute = doc.Descendants("rsp").FirstOrDefault().Attribute("stat").Value;
 
             if (!string.IsNullOrEmpty(statattribute) && statattribute == "ok")
             {
@@ -236,7 +236,7 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                         (from attributes in prospect.Elements()
                          select
                            new KeyValuePair<string, string>(attributes.Name.ToString(),
-                            attributes.Value.ToString())).ToList();
+                            attributes.Value)).ToList();
 
                     // FirstOrDefault on a KeyValuePair sequence yields a default pair when no
                     // email child exists, so Email becomes null rather than throwing; the id
@@ -310,26 +310,24 @@ namespace EPiServer.MarketingAutomation.Connectors.Pardot
                 if ((!string.IsNullOrEmpty(entity.Key)) && (entity.Value != null) &&
                     (entity.Key != "email") && (entity.Key != "id"))
                 {
-                    postData += "&" + entity.Key + "=" + HttpUtility.UrlEncode(entity.Value.ToString());
+                    postData += "&" + entity.Key + "=" + HttpUtility.UrlEncode(entity.Value);
                 }
             }
 
             string strResponse = GetResponseObject(apiUrl, "POST", postData);
+            XDocument doc = XDocument.Parse(strResponse);
+
+            var statattribute = doc.Descendants("rsp").FirstOrDefault().Attribute("stat").Value;
+
+            if (!string.IsNullOrEmpty(statattribute) && statattribute == "ok")
             {
-                XDocument doc = XDocument.Parse(strResponse);
-
-                var statattribute = (from rsp in doc.Descendants("rsp") select rsp).FirstOrDefault().Attribute("stat").Value;
-
-                if (!string.IsNullOrEmpty(statattribute) && statattribute == "ok")
-                {
-                    var message = string.Format("Prospect Successfuly Created: with email {0}", prospectEmail);
-                    this.Log.InfoFormat(message);
-                    return;
-                }
-
-                this.Log.ErrorFormat("Error Saving a Prospect");
-                throw (new Exception("Error Saving a Prospect"));
+                var message = string.Format("Prospect Successfuly Created: with email {0}", prospectEmail);
+                this.Log.InfoFormat(message);
+                return;
             }
+
+            this.Log.ErrorFormat("Error Saving a Prospect");
+            throw (new Exception("Error Saving a Prospect"));
         }
 
         /// <summary>
